@@ -1,0 +1,5 @@
+namespace InstantConvertPro {
+
+    public partial class App : System.Windows.Application {
+    }
+}
