@@ -14,3 +14,5 @@ public sealed record PdfInfo(string Path, int PageCount, long SizeBytes, bool Is
 }
 
 public sealed record ConversionProgress(int FileIndex, int FileCount, int Page, int PageCount, double Percent);
+
+public enum ConversionTarget { Word, Excel, PowerPoint, SearchablePdf }
