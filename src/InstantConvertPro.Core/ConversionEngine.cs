@@ -107,13 +107,13 @@ public sealed class ConversionEngine
             progress?.Report(new ConversionProgress(fileIndex, fileCount, pageCount, pageCount, OverallPercent(fileIndex, fileCount, 100)));
 
             // Counts non-blank lines across all pages.
-            int words = pages.Sum(p => p.Count(l => !string.IsNullOrWhiteSpace(l)));
+            int nonEmptyLines = pages.Sum(p => p.Count(l => !string.IsNullOrWhiteSpace(l)));
             return new ConversionResult(
                 pdfPath,
                 outputPath,
                 target,
                 pageCount,
-                words,
+                nonEmptyLines,
                 BuildPreview(pages),
                 notes);
         }, ct);

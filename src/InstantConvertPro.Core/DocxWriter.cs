@@ -19,9 +19,9 @@ internal static class DocxWriter
             foreach (var line in pages[p])
             {
                 // Preserve keeps leading and repeated spaces that Word would otherwise collapse.
-                var run = new Text(line) { Space = SpaceProcessingModeValues.Preserve };
+                var text = new Text(line) { Space = SpaceProcessingModeValues.Preserve };
                 // One paragraph per line, so blank lines stay as empty paragraphs.
-                body.Append(new Paragraph(new Run(run)));
+                body.Append(new Paragraph(new Run(text)));
             }
 
             // page break between pages (not after the last one)
