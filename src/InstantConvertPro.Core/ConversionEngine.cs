@@ -123,13 +123,13 @@ public sealed class ConversionEngine
     private static double OverallPercent(int fileIndex, int fileCount, double filePercent)
         => ((fileIndex - 1) * 100.0 + filePercent) / fileCount;
 
-    private static UglyToad.PdfPig.PdfDocument OpenDocument(string path, string? password)
+    private static PdfDocument OpenDocument(string path, string? password)
     {
         // Only null skips the candidate list; an empty string still goes through it.
         if (password is null)
-            return UglyToad.PdfPig.PdfDocument.Open(path);
+            return PdfDocument.Open(path);
 
-        return UglyToad.PdfPig.PdfDocument.Open(path, new ParsingOptions
+        return PdfDocument.Open(path, new ParsingOptions
         {
             Passwords = BuildPasswordCandidates(password),
         });
